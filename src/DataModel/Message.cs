@@ -400,8 +400,8 @@ namespace MessengerNotification.DataModel
 
 
         /// <summary>
-        /// Only IsPing, IsPresence, isChat, IsReply and IsMAR produce a request in GetJson. The
-        /// rest give an empty string.
+        /// Only IsPing, IsPresence, isChat, isUndefined, IsReply and IsMAR produce a request in
+        /// GetJson. The rest give an empty string.
         /// </summary>
         public enum MessageTypeEnum
         {
@@ -412,7 +412,8 @@ namespace MessengerNotification.DataModel
             IsPing,
             IsReply,
             IsMAR,
-            Clear
+            Clear,
+            isUndefined
         };
 
         /// <summary>
@@ -431,9 +432,10 @@ namespace MessengerNotification.DataModel
                     param["TYPE"] = "PING";
                     param["NOTIFICATIONSERVERNAME"] = NotificationServerName;
                     return JsonConvert.SerializeObject(param);
-                // Presence alerts produce the same OPENCHAT request as chat alerts.
+                // Presence and undefined alerts produce the same OPENCHAT request as chat alerts.
                 case MessageTypeEnum.IsPresence:
                 case MessageTypeEnum.isChat:
+                case MessageTypeEnum.isUndefined:
                     param["TYPE"] = "OPENCHAT";
                     param["ID"] = ID;
                     param["NAME"] = UserName;

@@ -503,6 +503,7 @@ namespace MessengerNotification.ViewModels
         {
             try
             {
+                IsChatMessageWithNoReply = false;
                 if (message.MessageType.Equals(Message.MessageTypeEnum.isChat) || message.MessageType.Equals(Message.MessageTypeEnum.IsReply) || message.MessageType.Equals(Message.MessageTypeEnum.IsMAR))
                 {
                     IsChatMessage = true;
@@ -682,14 +683,14 @@ namespace MessengerNotification.ViewModels
         #region commands
 
         /// <summary>
-        /// The precondition means there is at least one key below the current one, so the loop
+        /// The precondition means the first stored key lies below the current one, so the loop
         /// always stops. For example, with keys {0, 2, 5} and 5 selected, the loop stops at 2.
         /// </summary>
         private void PreviousNotificationCommandExecute(object param)
         {
             try
             {
-                if (SelectedKey > 0 && SelectedKey <= notificationRecordDict.Keys.Last())
+                if (SelectedKey > notificationRecordDict.Keys.First() && SelectedKey <= notificationRecordDict.Keys.Last())
                 {
                     do
                     {
