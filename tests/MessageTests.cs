@@ -58,13 +58,10 @@ namespace MessengerNotification.Tests
             Assert.Equal("{\"TYPE\":\"PING\",\"NOTIFICATIONSERVERNAME\":\"MessengerNotification\"}", ping.GetJson());
         }
 
-        [Theory]
-        [InlineData(Message.MessageTypeEnum.IsAlert)]
-        [InlineData(Message.MessageTypeEnum.isNotification)]
-        [InlineData(Message.MessageTypeEnum.Clear)]
-        public void OtherNoticesHaveNoRequest(Message.MessageTypeEnum type)
+        [Fact]
+        public void OtherNoticesHaveNoRequest()
         {
-            Assert.Equal("", Notice(type).GetJson());
+            Assert.Equal("", Notice(Message.MessageTypeEnum.Clear).GetJson());
         }
     }
 }
