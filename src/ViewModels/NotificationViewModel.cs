@@ -583,7 +583,8 @@ namespace MessengerNotification.ViewModels
 
         /// <summary>
         /// An existing local file is used only if it is non-empty. A missing or zero-length file
-        /// keeps the placeholder in place.
+        /// keeps the placeholder in place. A lookup that finishes after the user has moved to
+        /// another notice is ignored.
         /// </summary>
         private void DownloadImage(Message message)
         {
@@ -591,6 +592,10 @@ namespace MessengerNotification.ViewModels
             {
                 ImageData data = new ImageData { PreviewURL = message.UserImage, IsTeam = message.IsTeam, ID = message.ID };
                 string localpath = model.GetImageLocalPath(data);
+                if (message != SelectedMessage)
+                {
+                    return;
+                }
                 long fileSize = 0;
                 if (File.Exists(localpath))
                 {
@@ -598,7 +603,7 @@ namespace MessengerNotification.ViewModels
                 }
                 if (!string.IsNullOrEmpty(localpath) && fileSize > 0)
                 {
-                    SelectedMessage.UserImage = localpath;
+                    message.UserImage = localpath;
                     HasDefaultPhoto = false;
                 }
                 else
