@@ -115,7 +115,8 @@ namespace MessengerNotification.DataModel
                     _dataCollection = await GetData();
                 }
 
-                cts = new CancellationTokenSource();
+                // One source for every pass, so a Dispose also stops the passes still to come.
+                cts = cts ?? new CancellationTokenSource();
 
                 _queueDataCollection.TryDequeue(out var data);
                 var isUrl = data?.PreviewURL;
@@ -178,14 +179,19 @@ namespace MessengerNotification.DataModel
                 }
                 finally
                 {
-                    if (_queueDataCollection.Count > 0)
+                    // Checked and cleared under the lock that StartImageDownload takes, so a
+                    // picture queued meanwhile is either taken by this pass or starts a new one.
+                    lock (_objImageDownloadLock)
                     {
-                        StartImageDownLoadFromQueue();
-                    }
-                    else
-                    {
-                        _isAlreadyImageDownloading = false;
-                        SaveData();
+                        if (_queueDataCollection.Count > 0)
+                        {
+                            StartImageDownLoadFromQueue();
+                        }
+                        else
+                        {
+                            _isAlreadyImageDownloading = false;
+                            SaveData();
+                        }
                     }
                 }
             }
