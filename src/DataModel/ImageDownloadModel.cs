@@ -119,12 +119,12 @@ namespace MessengerNotification.DataModel
                 cts = cts ?? new CancellationTokenSource();
 
                 _queueDataCollection.TryDequeue(out var data);
-                var isUrl = data?.PreviewURL;
+                var previewUrl = data?.PreviewURL;
                 try
                 {
                     // A URL already mapped to an existing file is reported from the cache instead
                     // of being downloaded.
-                    if (data != null && !IsAlreadyNotAvailable(data))
+                    if (data != null && !IsAlreadyAvailable(data))
                     {
                         // The body runs at most once because of the break below. Cancellation is
                         // checked only here, so a download already under way completes.
@@ -137,15 +137,15 @@ namespace MessengerNotification.DataModel
 
                             // Only http and https addresses are fetched. Any other value is
                             // dequeued with no status event.
-                            if (isUrl.StartsWith("http://") || isUrl.StartsWith("https://"))
+                            if (previewUrl.StartsWith("http://") || previewUrl.StartsWith("https://"))
                             {
                                 await Task.Delay(100);
                                 using (WebClient client = new WebClient())
                                 {
-                                    Uri uriRsult = new Uri(data.PreviewURL, UriKind.RelativeOrAbsolute);
+                                    Uri uriResult = new Uri(data.PreviewURL, UriKind.RelativeOrAbsolute);
                                     // The address is first loaded into a BitmapImage, so a picture
                                     // is checked before a file is written.
-                                    if (IsValidImage(uriRsult))
+                                    if (IsValidImage(uriResult))
                                     {
                                         if (!Directory.Exists(tempFolderPath))
                                         {
@@ -156,7 +156,7 @@ namespace MessengerNotification.DataModel
                                         // a file. The extension is always .png, whatever the
                                         // format.
                                         string localPath = tempFolderPath + "\\" + Guid.NewGuid() + ".png";
-                                        await client.DownloadFileTaskAsync(uriRsult, localPath);
+                                        await client.DownloadFileTaskAsync(uriResult, localPath);
                                         if (File.Exists(localPath))
                                         {
                                             // The map and LocalPath are set before the event, so
@@ -227,7 +227,7 @@ namespace MessengerNotification.DataModel
         /// Returns true only when the URL maps to a file that still exists, and then fires
         /// DownloadStatus with the cached path. A stale entry is removed and false is returned.
         /// </summary>
-        private bool IsAlreadyNotAvailable(ImageData data)
+        private bool IsAlreadyAvailable(ImageData data)
         {
             try
             {
