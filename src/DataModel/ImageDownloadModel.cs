@@ -241,8 +241,7 @@ namespace MessengerNotification.DataModel
                         return true;
                     }
 
-                    string value = string.Empty;
-                    _dataCollection.TryRemove(data.PreviewURL, out value);
+                    _dataCollection.TryRemove(data.PreviewURL, out _);
                 }
             }
             catch (Exception ex)

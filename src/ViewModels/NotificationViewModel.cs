@@ -259,7 +259,7 @@ namespace MessengerNotification.ViewModels
             {
                 if (value == _applicationName)
                     return;
-                _applicationName = value; ;
+                _applicationName = value;
                 OnPropertyChangedAsync("ApplicationName");
             }
         }
@@ -274,7 +274,7 @@ namespace MessengerNotification.ViewModels
             {
                 if (value == _applicationImage)
                     return;
-                _applicationImage = value; ;
+                _applicationImage = value;
                 OnPropertyChangedAsync("ApplicationImage");
             }
         }
@@ -434,8 +434,8 @@ namespace MessengerNotification.ViewModels
             {
                 Messenger.Default.Send(true, "_STOPNOTIFICATIONCLOSETIMER");
                 HasDefaultPhoto = Helper.IsDefaultPhoto(message.UserImage);
-                NameInitials = Helper.GetPlaceHolderName((message).UserName, "CHAT");
-                RandomColor = Helper.GetRandomColor((message).UserName);
+                NameInitials = Helper.GetPlaceHolderName(message.UserName, "CHAT");
+                RandomColor = Helper.GetRandomColor(message.UserName);
             }
 
             SetBrandingIconAndName(message);
@@ -554,8 +554,8 @@ namespace MessengerNotification.ViewModels
         {
             try
             {
-                NameInitials = Helper.GetPlaceHolderName((message).UserName, "CHAT");
-                RandomColor = Helper.GetRandomColor((message).UserName);
+                NameInitials = Helper.GetPlaceHolderName(message.UserName, "CHAT");
+                RandomColor = Helper.GetRandomColor(message.UserName);
                 HasDefaultPhoto = true;
                 if (Helper.IsDefaultPhoto(message.UserImage))
                 {
